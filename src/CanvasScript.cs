@@ -104,8 +104,8 @@ public class CanvasScript : MonoBehaviour {
 
 			transform.Find ("End/Points/Value").GetComponent<Text>().text = gameManager.GetPoints().ToString();
 
-			// The sentence changes only when endReal is entered from a display other than end.
-			if (oldDisplay != "end") {
+			// The sentence changes each time endReal is entered from end, after a crash.
+			if (oldDisplay == "end") {
 
 				transform.Find ("End/EndString").GetComponent<Text>().text = Sentences[zufall];
 
