@@ -19,13 +19,8 @@ public static class Program {
 		return go;
 	}
 
-	// A blank placeholder for a prefab whose art is missing.
-	static GameObject Prefab (GameObject holder, string name) {
-		return Make (name, holder);
-	}
-
 	static GameObject Trap (GameObject holder, string name) {
-		GameObject go = Prefab (holder, name);
+		GameObject go = Make (name, holder);
 		BoxCollider box = go.AddComponent<BoxCollider> ();
 		box.isTrigger = true;
 		box.center = new Vector3 (0, 0.5f, 0);
@@ -63,25 +58,26 @@ public static class Program {
 		game.googleAnalytics = can.googleAnalytics = Make ("GAv3").AddComponent<GoogleAnalyticsV3> ();
 		Make ("Shadow").AddComponent<Shadow> ();
 
+		// The prefabs are blank placeholders for the missing art, kept under an inactive holder.
 		GameObject prefabs = Make ("Prefabs");
 		prefabs.SetActive (false);
-		game.concrete = Prefab (prefabs, "concrete");
+		game.concrete = Make ("concrete", prefabs);
 		BoxCollider cell = game.concrete.AddComponent<BoxCollider> ();
 		cell.center = new Vector3 (0.5f, 0.5f, 0.5f);
 		foreach (string edge in new[] { "CubeF", "CubeB", "CubeL", "CubeR", "CubeFL", "CubeFR", "CubeBL", "CubeBR" }) {
 			Make (edge, game.concrete);
 		}
-		game.grounds = new[] { Prefab (prefabs, "ground"), Prefab (prefabs, "grass"), Prefab (prefabs, "groundOuter") };
+		game.grounds = new[] { Make ("ground", prefabs), Make ("grass", prefabs), Make ("groundOuter", prefabs) };
 		game.grounds [0].AddComponent<BoxCollider> ().center = new Vector3 (0.5f, -0.5f, 0.5f);
 		game.chimney = Trap (prefabs, "chimney");
 		game.whirlpool = Trap (prefabs, "whirlpool");
 		game.fountain = Trap (prefabs, "fountain");
 		game.streetbanch = Trap (prefabs, "streetbanch");
 		game.planks = Trap (prefabs, "planks");
-		game.torch = Prefab (prefabs, "torch");
+		game.torch = Make ("torch", prefabs);
 		game.torch.AddComponent<Light> ();
 		game.torch.AddComponent<Torch> ();
-		game.colorChanger = Prefab (prefabs, "colorChanger");
+		game.colorChanger = Make ("colorChanger", prefabs);
 		BoxCollider gate = game.colorChanger.AddComponent<BoxCollider> ();
 		gate.isTrigger = true;
 		gate.center = new Vector3 (0, 0.5f, 0);
@@ -90,15 +86,15 @@ public static class Program {
 		changer.white = new Texture2D (1, 1) { name = "white" };
 		changer.red = new Texture2D (1, 1) { name = "red" };
 		changer.black = new Texture2D (1, 1) { name = "black" };
-		game.stairs = Prefab (prefabs, "stairs");
-		game.door = Prefab (prefabs, "door");
-		game.window = Prefab (prefabs, "window");
-		game.windowNight = Prefab (prefabs, "windowNight");
-		game.parasol = Prefab (prefabs, "parasol");
-		game.handrail = Prefab (prefabs, "handrail");
-		game.towel = Prefab (prefabs, "towel");
-		game.tree = Prefab (prefabs, "tree");
-		game.flowerPot = Prefab (prefabs, "flowerPot");
+		game.stairs = Make ("stairs", prefabs);
+		game.door = Make ("door", prefabs);
+		game.window = Make ("window", prefabs);
+		game.windowNight = Make ("windowNight", prefabs);
+		game.parasol = Make ("parasol", prefabs);
+		game.handrail = Make ("handrail", prefabs);
+		game.towel = Make ("towel", prefabs);
+		game.tree = Make ("tree", prefabs);
+		game.flowerPot = Make ("flowerPot", prefabs);
 		return game;
 	}
 
