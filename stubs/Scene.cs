@@ -53,7 +53,7 @@ namespace UnityEngine {
 		}
 
 		// Active when it and all its parents are.
-		public bool activeInHierarchy {
+		internal bool activeInHierarchy {
 			get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
 
