@@ -91,7 +91,7 @@ public class CameraScript : MonoBehaviour {
 
 			gameObject.transform.position = new Vector3((camPosX + shakeX + camGrowXOffset + 1.5f), 7f + shakeY, 
 			                                            ego.transform.position.z - 8.5f);
-			gameObject.transform.rotation = Quaternion.Euler(25f, camRotY, gameObject.transform.rotation.z);
+			gameObject.transform.rotation = Quaternion.Euler(25f, camRotY, gameObject.transform.eulerAngles.z);
 
 		}
 		

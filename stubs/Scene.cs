@@ -113,6 +113,18 @@ namespace UnityEngine {
 
 		internal Transform () { }
 
+		// The rotation as angles from 0 to 360 degrees, in the order that Quaternion.Euler takes.
+		public Vector3 eulerAngles {
+			get {
+				Quaternion q = rotation;
+				double d = 180 / Math.PI;
+				double x = Math.Asin (Math.Clamp (2 * (q.w * q.x - q.y * q.z), -1, 1)) * d;
+				double y = Math.Atan2 (2 * (q.w * q.y + q.x * q.z), 1 - 2 * (q.x * q.x + q.y * q.y)) * d;
+				double z = Math.Atan2 (2 * (q.w * q.z + q.x * q.y), 1 - 2 * (q.x * q.x + q.z * q.z)) * d;
+				return new Vector3 ((float)((x + 360) % 360), (float)((y + 360) % 360), (float)((z + 360) % 360));
+			}
+		}
+
 		// The parent's position plus the own offset; the parents' rotation and scale are not applied.
 		public Vector3 position {
 			get { return parent == null ? localPosition : parent.position + localPosition; }
