@@ -452,6 +452,9 @@ public class GameManager : MonoBehaviour
 			parcels[0, 2].height = 1;
 		}
 		
+		// Drawn here so the stairs below can see which height 1 cells get grass.
+		bool waterIsGrass = Random.Range (0,2) == 1;
+
 		if (!first)
 		{
 
@@ -807,7 +810,7 @@ public class GameManager : MonoBehaviour
 			int x1 = 0;
 			// z1 starts at 1 so the row z1-1 exists; stairs need two height 1 rows in a row.
 			int z1 = Random.Range (1, m);
-			if (parcels [x1, z1].height == 1 && parcels [x1, z1 - 1].height == 1 && !parcels [x1, z1].grass) {
+			if (parcels [x1, z1].height == 1 && parcels [x1, z1 - 1].height == 1 && !waterIsGrass) {
 				g = (GameObject)Instantiate (stairs, new Vector3 (x1, 0, buildingPosition + z1), Quaternion.Euler (0, 0, 0));
 				g.tag = "Clone";
 				parcels [x1, z1].stairs = true;
@@ -816,7 +819,7 @@ public class GameManager : MonoBehaviour
 			//3 move
 			x1 = 2;
 			z1 = Random.Range (1, m);
-			if (parcels [x1, z1].height == 1 && parcels [x1, z1 - 1].height == 1 && !parcels [x1, z1].grass) {
+			if (parcels [x1, z1].height == 1 && parcels [x1, z1 - 1].height == 1 && !waterIsGrass) {
 				// The right stairs are mirrored with a negative x scale and moved one unit right
 				// to line up with the outer wall.
 				g = (GameObject)Instantiate (stairs, new Vector3 (x1 + 1, 0, buildingPosition + z1), Quaternion.Euler (0, 0, 0));
@@ -829,7 +832,6 @@ public class GameManager : MonoBehaviour
 			
 		// Check for live things in the ramps.
 		
-		bool waterIsGrass = Random.Range (0,2) == 1;
 		for (int z = 0; z < m; z ++)
 		{
 			// All covered positions in the beginning of this z
