@@ -82,8 +82,7 @@ public class Ego : MonoBehaviour {
 
 	public void ResetEgo () {
 
-		Vector3 ResetPos = new Vector3 (1.5f, 1f, 0.1f);
-		rb.position = ResetPos;
+		rb.position = new Vector3 (1.5f, 1f, 0.1f);
 
 	}
 
@@ -114,8 +113,7 @@ public class Ego : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 
-		// Adding the difference amounts to setting deltaTime to this frame's Time.deltaTime.
-		deltaTime += Time.deltaTime - deltaTime;
+		deltaTime = Time.deltaTime;
 
 		HandleInput ();
 

@@ -158,12 +158,11 @@ public class GameManager : MonoBehaviour
 		
 	
 	/// <summary>
-	/// Assigning the difference back leaves deltaTime equal to this frame's Time.deltaTime, which
-	/// OnGUI reads for the debug overlay.
+	/// deltaTime keeps this frame's Time.deltaTime, which OnGUI reads for the debug overlay.
 	/// </summary>
 	void Update ()
 	{
-		deltaTime += Time.deltaTime - deltaTime;
+		deltaTime = Time.deltaTime;
 		
 		bool first = false;
 		// Generate new building stuff
