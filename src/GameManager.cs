@@ -412,28 +412,28 @@ public class GameManager : MonoBehaviour
 			{
 				// Columns are visited in the order 0, 2, 1 so the middle column is decided after
 				// both sides and can see how many of them are raised.
-				int overZ;	// Set the next x so the in 0 will be the over
+				int overX;	// Set the next x so the in 0 will be the over
 
 				// This is just to have the position above
 				if (x == 0) {
-					overZ = 0;
+					overX = 0;
 				} else if (x == 1) {
-					overZ = 2;
+					overX = 2;
 				} else {
-					overZ = 1;
+					overX = 1;
 				}
 
 				// If building in the z
-				if (z >= a[overZ])
+				if (z >= a[overX])
 				{
 					// We put a base to all of constructed zs.
-					parcels[overZ, z].height = 1;
+					parcels[overX, z].height = 1;
 					// Sometimes if not base. We also don't want more than one
 					// If we don't draw then we are making hills.
-					if(first || Random.Range(0, probBase) != 0 || stop == overZ || ( overHundered == 2 && overZ == 1) )
+					if(first || Random.Range(0, probBase) != 0 || stop == overX || ( overHundered == 2 && overX == 1) )
 					{
 						overHundered ++;
-						parcels[overZ, z].height = 2;
+						parcels[overX, z].height = 2;
 					}
 				}
 			}
@@ -679,22 +679,22 @@ public class GameManager : MonoBehaviour
 				// Chimney
 				if(2 < m - 2)
 				{
-					// Here chiX is the row along z and chiZ is the column; the row is kept between
-					// 2 and m-3 so the checks two rows either side stay in range.
-					int chiX = Random.Range(2, m-2);
-					int chiZ = Random.Range(0, 3);
+					// The row chiZ is kept between 2 and m-3 so the checks two rows either side
+					// stay in range.
+					int chiZ = Random.Range(2, m-2);
+					int chiX = Random.Range(0, 3);
 					// If the base is in the area it wont destroy anything
 					if(
-						parcels[chiZ, chiX].height == 2 && parcels[chiZ, chiX - 1].height == 2
-						&& parcels[chiZ, chiX + 1].height == 2 && parcels[chiZ, chiX - 2].height == 2
-						&& parcels[chiZ, chiX + 2].height == 2
+						parcels[chiX, chiZ].height == 2 && parcels[chiX, chiZ - 1].height == 2
+						&& parcels[chiX, chiZ + 1].height == 2 && parcels[chiX, chiZ - 2].height == 2
+						&& parcels[chiX, chiZ + 2].height == 2
 						
-						&& !parcels[chiZ, chiX].trap && !parcels[chiZ, chiX - 1].trap
-						&& !parcels[chiZ, chiX + 1].trap && !parcels[chiZ, chiX - 2].trap
-						&& !parcels[chiZ, chiX + 2].trap)
+						&& !parcels[chiX, chiZ].trap && !parcels[chiX, chiZ - 1].trap
+						&& !parcels[chiX, chiZ + 1].trap && !parcels[chiX, chiZ - 2].trap
+						&& !parcels[chiX, chiZ + 2].trap)
 					{
-						parcels[chiZ, chiX].trap = true;
-						g = (GameObject)Instantiate (chimney, new Vector3(chiZ, 2, buildingPosition + chiX), Quaternion.Euler (0, 0, 0));
+						parcels[chiX, chiZ].trap = true;
+						g = (GameObject)Instantiate (chimney, new Vector3(chiX, 2, buildingPosition + chiZ), Quaternion.Euler (0, 0, 0));
 						g.tag = "Clone";
 					}
 				}
@@ -702,48 +702,48 @@ public class GameManager : MonoBehaviour
 				// Streetbanch
 				if(2 < m - 2)
 				{
-					int strX = Random.Range(2, m-2); // IMPORTANT!!! Doesn't work with trivial sized buildings. Would crash.
+					int strZ = Random.Range(2, m-2); // IMPORTANT!!! Doesn't work with trivial sized buildings. Would crash.
 					// The bench only goes on the outer columns 0 or 2, turned to face inward.
-					int strZ = Random.Range(0, 2);
-					if(strZ == 1){
-						strZ = 2;
+					int strX = Random.Range(0, 2);
+					if(strX == 1){
+						strX = 2;
 					}
 					Debug.Log("Streetbanch");
 					// Five rows must be all height 2 or all ground, so the bench stands on a flat
 					// stretch.
 					if(
 						(	// Height of 2 or
-							parcels[strZ, strX].height == 2 && parcels[strZ, strX - 1].height == 2
-							&& parcels[strZ, strX + 1].height == 2 && parcels[strZ, strX - 2].height == 2
-							&& parcels[strZ, strX + 2].height == 2
+							parcels[strX, strZ].height == 2 && parcels[strX, strZ - 1].height == 2
+							&& parcels[strX, strZ + 1].height == 2 && parcels[strX, strZ - 2].height == 2
+							&& parcels[strX, strZ + 2].height == 2
 						) || (	// 0 height is okay.
-							parcels[strZ, strX].height == 0 && parcels[strZ, strX - 1].height == 0
-							&& parcels[strZ, strX + 1].height == 0 && parcels[strZ, strX - 2].height == 0
-							&& parcels[strZ, strX + 2].height == 0
+							parcels[strX, strZ].height == 0 && parcels[strX, strZ - 1].height == 0
+							&& parcels[strX, strZ + 1].height == 0 && parcels[strX, strZ - 2].height == 0
+							&& parcels[strX, strZ + 2].height == 0
 						))
 					{
-						if(!parcels[strZ, strX].trap && !parcels[strZ, strX - 1].trap
-							&& !parcels[strZ, strX + 1].trap && !parcels[strZ, strX - 2].trap
-							&& !parcels[strZ, strX + 2].trap)
+						if(!parcels[strX, strZ].trap && !parcels[strX, strZ - 1].trap
+							&& !parcels[strX, strZ + 1].trap && !parcels[strX, strZ - 2].trap
+							&& !parcels[strX, strZ + 2].trap)
 						{
 							Debug.Log("Streetbanch2");
-							parcels[strZ, strX].trap = true;
+							parcels[strX, strZ].trap = true;
 							float realX = 0;
-							int rotY = 0;
 							int rotX = 0;
-							if(strZ == 2){
+							int rotY = 0;
+							if(strX == 2){
 								realX = 2.5f;
-								rotY = 270;
 								rotX = 270;
-							}
-							if(strZ == 0){
-								realX = 0.5f;
 								rotY = 270;
-								rotX = 90;
+							}
+							if(strX == 0){
+								realX = 0.5f;
+								rotX = 270;
+								rotY = 90;
 							}
 								// The bench's vertical position is the cell height, so it sits on
 								// the roof or on the ground.
-								g = (GameObject)Instantiate (streetbanch, new Vector3(realX, parcels[strZ, strX].height, buildingPosition + strX), Quaternion.Euler (rotY, rotX, 0));
+								g = (GameObject)Instantiate (streetbanch, new Vector3(realX, parcels[strX, strZ].height, buildingPosition + strZ), Quaternion.Euler (rotX, rotY, 0));
 							g.tag = "Clone";
 						}
 					}
@@ -752,33 +752,33 @@ public class GameManager : MonoBehaviour
 				// Planks
 				if(2 < m - 2)
 				{
-					// The row runs from 2 to m-3 so the checks at pY-2 and pY+2 stay in range.
-					int pY = Random.Range(2, m-2);
+					// The row runs from 2 to m-3 so the checks at plaZ-2 and plaZ+2 stay in range.
+					int plaZ = Random.Range(2, m-2);
 					// If the base is in the area it wont destroy anything
 					
 					int plaX = Random.Range(0, 2);
 					// Left or right
-					if(plaX == 0 && parcels[0, pY].height == 2 && parcels[1, pY].height == 2
-					   && !parcels[2, pY - 2].trap && !parcels[2, pY - 1].trap
-					   && !parcels[2, pY + 1].trap && !parcels[2, pY + 2].trap
-					   && !parcels[0, pY].trap && !parcels[1, pY].trap && !parcels[2, pY].trap && !parcels[0, pY+1].trap)
+					if(plaX == 0 && parcels[0, plaZ].height == 2 && parcels[1, plaZ].height == 2
+					   && !parcels[2, plaZ - 2].trap && !parcels[2, plaZ - 1].trap
+					   && !parcels[2, plaZ + 1].trap && !parcels[2, plaZ + 2].trap
+					   && !parcels[0, plaZ].trap && !parcels[1, plaZ].trap && !parcels[2, plaZ].trap && !parcels[0, plaZ+1].trap)
 					{
-						parcels[plaX, pY].trap = true;
-						g = (GameObject)Instantiate (planks, new Vector3(plaX, 2, buildingPosition + pY + 0.5f), Quaternion.Euler (0, 0, 0));
+						parcels[plaX, plaZ].trap = true;
+						g = (GameObject)Instantiate (planks, new Vector3(plaX, 2, buildingPosition + plaZ + 0.5f), Quaternion.Euler (0, 0, 0));
 						g.tag = "Clone";
-						parcels[0, pY].trap = true;
-						parcels[1, pY].trap = true;
+						parcels[0, plaZ].trap = true;
+						parcels[1, plaZ].trap = true;
 					}
-					if(plaX == 1 && parcels[1, pY].height == 2 && parcels[2, pY].height == 2
-					   && !parcels[0, pY - 2].trap && !parcels[0, pY - 1].trap
-					   && !parcels[0, pY + 1].trap && !parcels[0, pY + 2].trap
-					   && !parcels[0, pY].trap && !parcels[1, pY].trap && !parcels[2, pY].trap && !parcels[2, pY+1].trap)
+					if(plaX == 1 && parcels[1, plaZ].height == 2 && parcels[2, plaZ].height == 2
+					   && !parcels[0, plaZ - 2].trap && !parcels[0, plaZ - 1].trap
+					   && !parcels[0, plaZ + 1].trap && !parcels[0, plaZ + 2].trap
+					   && !parcels[0, plaZ].trap && !parcels[1, plaZ].trap && !parcels[2, plaZ].trap && !parcels[2, plaZ+1].trap)
 					{
-						parcels[plaX, pY].trap = true;
-						g = (GameObject)Instantiate (planks, new Vector3(plaX, 2, buildingPosition + pY + 0.5f), Quaternion.Euler (0, 0, 0));
+						parcels[plaX, plaZ].trap = true;
+						g = (GameObject)Instantiate (planks, new Vector3(plaX, 2, buildingPosition + plaZ + 0.5f), Quaternion.Euler (0, 0, 0));
 						g.tag = "Clone";
-						parcels[1, pY].trap = true;
-						parcels[2, pY].trap = true;
+						parcels[1, plaZ].trap = true;
+						parcels[2, plaZ].trap = true;
 					}
 				}
 			}
