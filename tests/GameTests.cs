@@ -8,7 +8,7 @@ using Xunit;
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
 // Each test loads the scene as the example does and plays it as a player would.
-public class JobTests {
+public class GameTests {
 
 	GameManager game;
 	string dir = Directory.CreateTempSubdirectory ().FullName;
